@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace VelviNex
 {
@@ -11,12 +13,12 @@ namespace VelviNex
     {
         public static void EntrantInstanceMethod(Object instance,string methodId,Boolean allowReentrant)
         {
-            // The key is methodId plus the instance hash code, so two instances with equal hash
-            // codes share one counter.
+            // The key is methodId plus a number of the instance's own, so each instance has its
+            // own counter.
             String methodFullId = methodId;
             if (instance !=null)
             {
-                methodFullId += "@" + instance.GetHashCode().ToString();
+                methodFullId += "@" + _instanceIds.GetValue(instance, key => Interlocked.Increment(ref _lastInstanceId).ToString());
             }
             
             Int32 threaded;
@@ -59,7 +61,7 @@ namespace VelviNex
             String methodFullId = methodId;
             if (instance != null)
             {
-                methodFullId += "@" + instance.GetHashCode().ToString();
+                methodFullId += "@" + _instanceIds.GetValue(instance, key => Interlocked.Increment(ref _lastInstanceId).ToString());
             }
             Int32 threaded;
             lock (_methodsThreadedsMap)
@@ -95,6 +97,12 @@ namespace VelviNex
         /// Every access locks this dictionary.
         /// </summary>
         private static Dictionary<String, Int32> _methodsThreadedsMap = new Dictionary<string, int>();
+
+        /// <summary>
+        /// Numbers each instance once, by reference, and holds it only while the instance lives.
+        /// </summary>
+        private static ConditionalWeakTable<Object, String> _instanceIds = new ConditionalWeakTable<Object, String>();
+        private static Int64 _lastInstanceId;
     }
 
 }

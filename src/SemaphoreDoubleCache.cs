@@ -125,9 +125,9 @@ namespace VelviNex
 
         public T PopItem()
         {
-            // Refill threshold, for example 63 / 2 = 31 with the default; a pop that leaves fewer
-            // than 31 primary items moves one secondary item up.
-            int mixSemCache = _maxSemaphore / 2;
+            // Refill threshold, half the limit but at least 1, for example 63 / 2 = 31 with the
+            // default; a pop that leaves fewer than 31 primary items moves one secondary item up.
+            int mixSemCache = Math.Max(_maxSemaphore / 2, 1);
             T t = default(T);
             lock (this)
             {

@@ -75,6 +75,16 @@ namespace VelviNex.Tests
                 Assert.Null(cache.PopItem());
                 Assert.Equal(0, cache.GetRemainCount());
             }
+
+            // With a limit of 1 the overflow item still moves up when the primary list drains.
+            using (SemaphoreDoubleCache<String> cache = new SemaphoreDoubleCache<String>(1))
+            {
+                cache.PushItem("first");
+                cache.PushItem("second");
+                Assert.Equal("first", cache.PopItem());
+                Assert.Equal(2, TakeSignals(cache));
+                Assert.Equal("second", cache.PopItem());
+            }
         }
 
         [Fact]
