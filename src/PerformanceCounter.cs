@@ -32,13 +32,10 @@ namespace VelviNex
             // A thread that never called Set starts from the seed value 0, so Get measures from
             // the raw counter origin.
             timeOut = performanceCounter - _tlsPerformanceCounter0.Value;
-            Double timeOut2 = timeOut;
-            Double f1 = _sysPerformanceFrequence;
             // Example: a delta of 5,000,000 counts at 10,000,000 counts per second gives 0.5 s,
             // which is 500 ms.
-            double timeOutTicks = (((timeOut2) / f1) * 1000.0);
             // The cast truncates toward zero, so 0.9 ms reads as 0.
-            return (Int32)timeOutTicks;
+            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         public static void Set1()
@@ -55,11 +52,7 @@ namespace VelviNex
 
             NativeMethods.QueryPerformanceCounter(out performanceCounter);
             timeOut = performanceCounter - PerformanceCounter._tlsPerformanceCounter1.Value;
-            Double timeOut2 = timeOut;
-            Double f1 = _sysPerformanceFrequence;
-            double timeOutTicks = (((timeOut2) / f1) * 1000.0);
-
-            return (Int32)timeOutTicks;
+            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         public static void Set2()
@@ -76,11 +69,7 @@ namespace VelviNex
 
             NativeMethods.QueryPerformanceCounter(out performanceCounter);
             timeOut = performanceCounter - PerformanceCounter._tlsPerformanceCounter2.Value;
-            Double timeOut2 = timeOut;
-            Double f1 = _sysPerformanceFrequence;
-            double timeOutTicks = (((timeOut2) / f1) * 1000.0);
-
-            return (Int32)timeOutTicks;
+            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         public static void Set3()
@@ -97,11 +86,7 @@ namespace VelviNex
 
             NativeMethods.QueryPerformanceCounter(out performanceCounter);
             timeOut = performanceCounter - PerformanceCounter._tlsPerformanceCounter3.Value;
-            Double timeOut2 = timeOut;
-            Double f1 = _sysPerformanceFrequence;
-            double timeOutTicks = (((timeOut2) / f1) * 1000.0);
-
-            return (Int32)timeOutTicks;
+            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         /// <summary>
