@@ -26,16 +26,15 @@ namespace VelviNex
         public static Int32 Get()
         {
             Int64 performanceCounter;
-            Int64 timeOut;
 
             NativeMethods.QueryPerformanceCounter(out performanceCounter);
             // A thread that never called Set starts from the seed value 0, so Get measures from
             // the raw counter origin.
-            timeOut = performanceCounter - _tlsPerformanceCounter0.Value;
+            Int64 elapsed = performanceCounter - _tlsPerformanceCounter0.Value;
             // Example: a delta of 5,000,000 counts at 10,000,000 counts per second gives 0.5 s,
             // which is 500 ms.
             // The cast truncates toward zero, so 0.9 ms reads as 0.
-            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
+            return (Int32)(elapsed / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         public static void Set1()
@@ -48,11 +47,10 @@ namespace VelviNex
         public static Int32 Get1()
         {
             Int64 performanceCounter;
-            Int64 timeOut;
 
             NativeMethods.QueryPerformanceCounter(out performanceCounter);
-            timeOut = performanceCounter - PerformanceCounter._tlsPerformanceCounter1.Value;
-            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
+            Int64 elapsed = performanceCounter - PerformanceCounter._tlsPerformanceCounter1.Value;
+            return (Int32)(elapsed / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         public static void Set2()
@@ -65,11 +63,10 @@ namespace VelviNex
         public static Int32 Get2()
         {
             Int64 performanceCounter;
-            Int64 timeOut;
 
             NativeMethods.QueryPerformanceCounter(out performanceCounter);
-            timeOut = performanceCounter - PerformanceCounter._tlsPerformanceCounter2.Value;
-            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
+            Int64 elapsed = performanceCounter - PerformanceCounter._tlsPerformanceCounter2.Value;
+            return (Int32)(elapsed / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         public static void Set3()
@@ -82,11 +79,10 @@ namespace VelviNex
         public static Int32 Get3()
         {
             Int64 performanceCounter;
-            Int64 timeOut;
 
             NativeMethods.QueryPerformanceCounter(out performanceCounter);
-            timeOut = performanceCounter - PerformanceCounter._tlsPerformanceCounter3.Value;
-            return (Int32)(timeOut / (Double)_sysPerformanceFrequence * 1000.0);
+            Int64 elapsed = performanceCounter - PerformanceCounter._tlsPerformanceCounter3.Value;
+            return (Int32)(elapsed / (Double)_sysPerformanceFrequence * 1000.0);
         }
 
         /// <summary>
