@@ -127,7 +127,7 @@ namespace VelviNex
         {
             // Refill threshold, half the limit but at least 1, for example 63 / 2 = 31 with the
             // default; a pop that leaves fewer than 31 primary items moves one secondary item up.
-            int mixSemCache = Math.Max(_maxSemaphore / 2, 1);
+            int refillThreshold = Math.Max(_maxSemaphore / 2, 1);
             T t = default(T);
             lock (this)
             {
@@ -138,7 +138,7 @@ namespace VelviNex
                     t = _firstCache[0];
                     _firstCache.RemoveAt(0);
                     // At most one item moves per pop, and it gets its own semaphore signal.
-                    if (_firstCache.Count < mixSemCache && _secondCache.Count > 0)
+                    if (_firstCache.Count < refillThreshold && _secondCache.Count > 0)
                     {
                         T addTo = _secondCache[0];
                         _secondCache.RemoveAt(0);
